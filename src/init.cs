@@ -66,9 +66,11 @@ public class init : MonoBehaviour
     public void cancle()
     {
         print("ss");
-        // Stops the pending Invoke steps so skipping the intro does not reopen later texts after
-        // the button shows.
+        // Stops the pending Invoke steps and the fades whose end starts the next step, so skipping
+        // the intro does not reopen later texts after the button shows.
         CancelInvoke();
+        TweenAlpha.Begin(logo, 0f, 0f);
+        TweenAlpha.Begin(bg1, 0f, 1f);
         showbtn();
     }
     public void showbtn()
