@@ -454,7 +454,7 @@ public class start : MonoBehaviour
 		byte[] array = md.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text));
 		for (int i = 0; i < array.Length; i++)
 		{
-			text2 += array[i].ToString("X");
+			text2 += array[i].ToString("X2");
 		}
 		return text2;
 	}

@@ -267,6 +267,6 @@ public class JobTests
     {
         long since2010 = (long)(DateTime.UtcNow - new DateTime(2010, 1, 1)).TotalMilliseconds;
         Assert.InRange(new init().GetTimestamp() - since2010, 0, 1000);
-        Assert.Equal("90150983CD24FB0D6963F7D28E17F72", new start().MD5Encrypt32("abc"));
+        Assert.Equal("900150983CD24FB0D6963F7D28E17F72", new start().MD5Encrypt32("abc"));
     }
 }
