@@ -73,7 +73,7 @@ public class start : MonoBehaviour
 		if (GameObject.FindGameObjectWithTag("model").GetComponent<person>().Pan >= 4)
 		{
 			ShowOptions showOptions = new ShowOptions();
-			showOptions.resultCallback = new Action<ShowResult>(this.HandleShowResult2);
+			showOptions.resultCallback = this.HandleShowResult2;
 			Advertisement.Show("rewardedVideo", showOptions);
 			this.mask.SetActive(true);
 		}
@@ -123,7 +123,7 @@ public class start : MonoBehaviour
 
 	public void createme()
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.meheart, this.meroot.transform);
+		UnityEngine.Object.Instantiate<GameObject>(this.meheart, this.meroot.transform);
 		PlayerPrefs.SetInt("heart", PlayerPrefs.GetInt("heart") + 1);
 		if (PlayerPrefs.GetInt("heart") >= 99)
 		{
@@ -169,7 +169,7 @@ public class start : MonoBehaviour
 				}
 				if (list.Count > 0)
 				{
-					this.adIndex = list[Mathf.FloorToInt(UnityEngine.Random.value * (float)list.Count)];
+					this.adIndex = list[Mathf.FloorToInt(UnityEngine.Random.value * list.Count)];
 				}
 				else
 				{
@@ -222,7 +222,7 @@ public class start : MonoBehaviour
 					else
 					{
 						gameObject.transform.GetChild(4).GetComponent<UILabel>().text = this.kjo[k].ToString() + "级";
-						UIEventListener.Get(gameObject.transform.GetChild(1).gameObject).onClick = new UIEventListener.VoidDelegate(this.lookad);
+						UIEventListener.Get(gameObject.transform.GetChild(1).gameObject).onClick = this.lookad;
 					}
 				}
 				else
@@ -235,7 +235,7 @@ public class start : MonoBehaviour
 					else
 					{
 						gameObject.transform.GetChild(4).GetComponent<UILabel>().text = this.kjo[k].ToString() + "级";
-						UIEventListener.Get(gameObject.transform.GetChild(1).gameObject).onClick = new UIEventListener.VoidDelegate(this.updatekj);
+						UIEventListener.Get(gameObject.transform.GetChild(1).gameObject).onClick = this.updatekj;
 					}
 				}
 			}
@@ -249,7 +249,7 @@ public class start : MonoBehaviour
 				else
 				{
 					gameObject.transform.GetChild(4).GetComponent<UILabel>().text = this.kjo[k].ToString() + "级";
-					UIEventListener.Get(gameObject.transform.GetChild(1).gameObject).onClick = new UIEventListener.VoidDelegate(this.updatekj);
+					UIEventListener.Get(gameObject.transform.GetChild(1).gameObject).onClick = this.updatekj;
 				}
 			}
 		}
@@ -269,7 +269,7 @@ public class start : MonoBehaviour
 	private void lookad(GameObject go)
 	{
 		ShowOptions showOptions = new ShowOptions();
-		showOptions.resultCallback = new Action<ShowResult>(this.HandleShowResult);
+		showOptions.resultCallback = this.HandleShowResult;
 		Advertisement.Show("rewardedVideo", showOptions);
 		this.mask.SetActive(true);
 	}
@@ -330,14 +330,11 @@ public class start : MonoBehaviour
 			this.openkj();
 		}
 		yield return null;
-		yield break;
 	}
 
 	public void social()
 	{
-		string text = string.Empty;
-		text = GameObject.FindGameObjectWithTag("model").GetComponent<person>().Adurl;
-		Application.OpenURL(text);
+		Application.OpenURL(GameObject.FindGameObjectWithTag("model").GetComponent<person>().Adurl);
 	}
 
 	public void closew()
@@ -362,7 +359,6 @@ public class start : MonoBehaviour
 			this.openkj();
 		}
 		yield return null;
-		yield break;
 	}
 
 	private void getuser(int jian, int kid)
@@ -430,7 +426,6 @@ public class start : MonoBehaviour
 			this.phbroot.GetComponent<UITable>().Reposition();
 		}
 		yield return null;
-		yield break;
 	}
 
 	public string Getmd5(string str)
@@ -448,10 +443,9 @@ public class start : MonoBehaviour
 
 	public string MD5Encrypt32(string password)
 	{
-		string text = password;
 		string text2 = string.Empty;
 		System.Security.Cryptography.MD5 md = System.Security.Cryptography.MD5.Create();
-		byte[] array = md.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text));
+		byte[] array = md.ComputeHash(System.Text.Encoding.UTF8.GetBytes(password));
 		for (int i = 0; i < array.Length; i++)
 		{
 			text2 += array[i].ToString("X2");
