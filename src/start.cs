@@ -60,15 +60,15 @@ public class start : MonoBehaviour
 	{
 		Advertisement.Initialize(GameObject.FindGameObjectWithTag("model").GetComponent<person>().Gameid);
 		this.kjlistmodel = new Modle().kjlistmodel;
-		AudioSource component = GameObject.FindGameObjectWithTag("model").GetComponent<AudioSource>();
-		if (component.isPlaying)
+		AudioSource music = GameObject.FindGameObjectWithTag("model").GetComponent<AudioSource>();
+		if (music.isPlaying)
 		{
-			component.Stop();
-			component.Play();
+			music.Stop();
+			music.Play();
 		}
 		else
 		{
-			component.Play();
+			music.Play();
 		}
 		if (GameObject.FindGameObjectWithTag("model").GetComponent<person>().Pan >= 4)
 		{
@@ -81,12 +81,12 @@ public class start : MonoBehaviour
 
 	private void Update()
 	{
-		foreach (GameObject gameObject in this.cloudlist)
+		foreach (GameObject cloud in this.cloudlist)
 		{
-			gameObject.transform.position = new Vector3(gameObject.transform.position.x - 0.0006f, gameObject.transform.position.y);
-			if (gameObject.transform.localPosition.x < -730f)
+			cloud.transform.position = new Vector3(cloud.transform.position.x - 0.0006f, cloud.transform.position.y);
+			if (cloud.transform.localPosition.x < -730f)
 			{
-				gameObject.transform.localPosition = new Vector3(770f, gameObject.transform.localPosition.y);
+				cloud.transform.localPosition = new Vector3(770f, cloud.transform.localPosition.y);
 			}
 		}
 	}
@@ -106,11 +106,11 @@ public class start : MonoBehaviour
 		}
 		for (int j = 0; j < 9; j++)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.cjmodel, this.cjroot.transform);
-			gameObject.transform.GetChild(0).GetComponent<UISprite>().spriteName = "c" + j + "-" + PlayerPrefs.GetInt("cj" + j);
+			GameObject row = UnityEngine.Object.Instantiate<GameObject>(this.cjmodel, this.cjroot.transform);
+			row.transform.GetChild(0).GetComponent<UISprite>().spriteName = "c" + j + "-" + PlayerPrefs.GetInt("cj" + j);
 			if (PlayerPrefs.GetInt("cj" + j) != 0)
 			{
-				gameObject.transform.GetChild(1).GetComponent<UILabel>().text = "达成☆";
+				row.transform.GetChild(1).GetComponent<UILabel>().text = "达成☆";
 			}
 		}
 		this.cjroot.GetComponent<UITable>().Reposition();
@@ -140,10 +140,10 @@ public class start : MonoBehaviour
 		}
 	}
 
-	private void showcj(int num)
+	private void showcj(int id)
 	{
 		this.cjw2.SetActive(true);
-		this.cj2.GetComponent<UISprite>().spriteName = "cj" + num;
+		this.cj2.GetComponent<UISprite>().spriteName = "cj" + id;
 	}
 
 	public void openkj()
@@ -159,17 +159,17 @@ public class start : MonoBehaviour
 		{
 			if (PlayerPrefs.GetInt("kj") == -1)
 			{
-				List<int> list = new List<int>();
+				List<int> cheap = new List<int>();
 				for (int j = 0; j < 5; j++)
 				{
 					if ((int)this.kjlistmodel[j][this.kjo[j].ToString()]["cost"] <= 2500)
 					{
-						list.Add(j);
+						cheap.Add(j);
 					}
 				}
-				if (list.Count > 0)
+				if (cheap.Count > 0)
 				{
-					this.adIndex = list[Mathf.FloorToInt(UnityEngine.Random.value * list.Count)];
+					this.adIndex = cheap[Mathf.FloorToInt(UnityEngine.Random.value * cheap.Count)];
 				}
 				else
 				{
@@ -187,69 +187,69 @@ public class start : MonoBehaviour
 			PlayerPrefs.SetInt("kj", this.adIndex);
 		}
 		MonoBehaviour.print("kj:" + PlayerPrefs.GetInt("kj"));
-		bool flag = false;
+		bool showAd = false;
 		if (PlayerPrefs.HasKey("login"))
 		{
 			if (GameObject.FindGameObjectWithTag("model").GetComponent<person>().Login - PlayerPrefs.GetInt("login") > this.time)
 			{
-				flag = true;
+				showAd = true;
 			}
 		}
 		else
 		{
-			flag = true;
+			showAd = true;
 			PlayerPrefs.SetInt("login", GameObject.FindGameObjectWithTag("model").GetComponent<person>().Login);
 		}
 		MonoBehaviour.print("几号" + this.adIndex);
-		MonoBehaviour.print("是否广告" + flag);
+		MonoBehaviour.print("是否广告" + showAd);
 		MonoBehaviour.print("时间" + GameObject.FindGameObjectWithTag("model").GetComponent<person>().Login);
 		MonoBehaviour.print("春村时间" + PlayerPrefs.GetInt("login"));
 		for (int k = 0; k < 5; k++)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.kjmodel, this.kjroot.transform);
-			gameObject.transform.GetChild(0).GetComponent<UISprite>().spriteName = "kj" + k;
-			gameObject.transform.GetChild(1).name = k.ToString();
-			gameObject.transform.GetChild(2).GetComponent<UILabel>().text = (string)this.kjlistmodel[k]["des"] + this.kjlistmodel[k][this.kjo[k].ToString()]["num"];
+			GameObject row = UnityEngine.Object.Instantiate<GameObject>(this.kjmodel, this.kjroot.transform);
+			row.transform.GetChild(0).GetComponent<UISprite>().spriteName = "kj" + k;
+			row.transform.GetChild(1).name = k.ToString();
+			row.transform.GetChild(2).GetComponent<UILabel>().text = (string)this.kjlistmodel[k]["des"] + this.kjlistmodel[k][this.kjo[k].ToString()]["num"];
 			if (this.adIndex == k)
 			{
-				if (flag)
+				if (showAd)
 				{
-					gameObject.transform.GetChild(3).GetComponent<UILabel>().text = "观看广告";
+					row.transform.GetChild(3).GetComponent<UILabel>().text = "观看广告";
 					if (this.kjo[k].ToString() == "20")
 					{
-						gameObject.transform.GetChild(4).GetComponent<UILabel>().text = "最高级";
+						row.transform.GetChild(4).GetComponent<UILabel>().text = "最高级";
 					}
 					else
 					{
-						gameObject.transform.GetChild(4).GetComponent<UILabel>().text = this.kjo[k].ToString() + "级";
-						UIEventListener.Get(gameObject.transform.GetChild(1).gameObject).onClick = this.lookad;
+						row.transform.GetChild(4).GetComponent<UILabel>().text = this.kjo[k].ToString() + "级";
+						UIEventListener.Get(row.transform.GetChild(1).gameObject).onClick = this.lookad;
 					}
 				}
 				else
 				{
-					gameObject.transform.GetChild(3).GetComponent<UILabel>().text = this.kjlistmodel[k][this.kjo[k].ToString()]["cost"].ToString();
+					row.transform.GetChild(3).GetComponent<UILabel>().text = this.kjlistmodel[k][this.kjo[k].ToString()]["cost"].ToString();
 					if (this.kjo[k].ToString() == "20")
 					{
-						gameObject.transform.GetChild(4).GetComponent<UILabel>().text = "最高级";
+						row.transform.GetChild(4).GetComponent<UILabel>().text = "最高级";
 					}
 					else
 					{
-						gameObject.transform.GetChild(4).GetComponent<UILabel>().text = this.kjo[k].ToString() + "级";
-						UIEventListener.Get(gameObject.transform.GetChild(1).gameObject).onClick = this.updatekj;
+						row.transform.GetChild(4).GetComponent<UILabel>().text = this.kjo[k].ToString() + "级";
+						UIEventListener.Get(row.transform.GetChild(1).gameObject).onClick = this.updatekj;
 					}
 				}
 			}
 			else
 			{
-				gameObject.transform.GetChild(3).GetComponent<UILabel>().text = this.kjlistmodel[k][this.kjo[k].ToString()]["cost"].ToString();
+				row.transform.GetChild(3).GetComponent<UILabel>().text = this.kjlistmodel[k][this.kjo[k].ToString()]["cost"].ToString();
 				if (this.kjo[k].ToString() == "20")
 				{
-					gameObject.transform.GetChild(4).GetComponent<UILabel>().text = "最高级";
+					row.transform.GetChild(4).GetComponent<UILabel>().text = "最高级";
 				}
 				else
 				{
-					gameObject.transform.GetChild(4).GetComponent<UILabel>().text = this.kjo[k].ToString() + "级";
-					UIEventListener.Get(gameObject.transform.GetChild(1).gameObject).onClick = this.updatekj;
+					row.transform.GetChild(4).GetComponent<UILabel>().text = this.kjo[k].ToString() + "级";
+					UIEventListener.Get(row.transform.GetChild(1).gameObject).onClick = this.updatekj;
 				}
 			}
 		}
@@ -259,10 +259,10 @@ public class start : MonoBehaviour
 
 	private void updatekj(GameObject go)
 	{
-		int num = int.Parse(go.name);
-		if (GameObject.FindGameObjectWithTag("model").GetComponent<person>().Point >= (int)this.kjlistmodel[num][this.kjo[num].ToString()]["cost"])
+		int kid = int.Parse(go.name);
+		if (GameObject.FindGameObjectWithTag("model").GetComponent<person>().Point >= (int)this.kjlistmodel[kid][this.kjo[kid].ToString()]["cost"])
 		{
-			this.getuser((int)this.kjlistmodel[num][this.kjo[num].ToString()]["cost"], num);
+			this.getuser((int)this.kjlistmodel[kid][this.kjo[kid].ToString()]["cost"], kid);
 		}
 	}
 
@@ -396,29 +396,29 @@ public class start : MonoBehaviour
 				UnityEngine.Object.Destroy(this.phbroot.transform.GetChild(i).gameObject);
 			}
 			this.BubbleSort(jsonData["list"]);
-			int num = jsonData["list"].Count;
-			if (num > 100)
+			int count = jsonData["list"].Count;
+			if (count > 100)
 			{
-				num = 100;
+				count = 100;
 			}
-			bool flag = false;
-			for (int j = 0; j < num; j++)
+			bool found = false;
+			for (int j = 0; j < count; j++)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.phbmodel, this.phbroot.transform);
-				gameObject.transform.GetChild(0).GetComponent<UILabel>().text = (j + 1).ToString();
-				gameObject.transform.GetChild(1).GetComponent<UILabel>().text = jsonData["list"][j]["money"].ToString();
-				gameObject.transform.GetChild(2).GetComponent<UILabel>().text = jsonData["list"][j]["nick"].ToString();
-				string text2 = this.Getmd5(PlayerPrefs.GetString("jlbj"));
-				this.log.text = this.log.text + text2 + "\n";
+				GameObject row = UnityEngine.Object.Instantiate<GameObject>(this.phbmodel, this.phbroot.transform);
+				row.transform.GetChild(0).GetComponent<UILabel>().text = (j + 1).ToString();
+				row.transform.GetChild(1).GetComponent<UILabel>().text = jsonData["list"][j]["money"].ToString();
+				row.transform.GetChild(2).GetComponent<UILabel>().text = jsonData["list"][j]["nick"].ToString();
+				string myUid = this.Getmd5(PlayerPrefs.GetString("jlbj"));
+				this.log.text = this.log.text + myUid + "\n";
 				this.log.text = this.log.text + "全部uid:" + (string)jsonData["list"][j]["uid"] + "\n";
-				if ((string)jsonData["list"][j]["uid"] == text2.ToLower() || (string)jsonData["list"][j]["uid"] == text2.ToUpper())
+				if ((string)jsonData["list"][j]["uid"] == myUid.ToLower() || (string)jsonData["list"][j]["uid"] == myUid.ToUpper())
 				{
-					flag = true;
+					found = true;
 					this.num.text = (j + 1).ToString();
 					this.mark.text = jsonData["list"][j]["money"].ToString();
 				}
 			}
-			if (!flag)
+			if (!found)
 			{
 				this.num.text = "100名外";
 				this.mark.text = jsonData["my"].ToString();
@@ -432,32 +432,32 @@ public class start : MonoBehaviour
 	{
 		System.Security.Cryptography.MD5 md = System.Security.Cryptography.MD5.Create();
 		byte[] bytes = System.Text.Encoding.Default.GetBytes(str);
-		byte[] array = md.ComputeHash(bytes);
-		string text = string.Empty;
-		for (int i = 0; i < array.Length; i++)
+		byte[] hash = md.ComputeHash(bytes);
+		string hex = string.Empty;
+		for (int i = 0; i < hash.Length; i++)
 		{
-			text += array[i].ToString("x2");
+			hex += hash[i].ToString("x2");
 		}
-		return text;
+		return hex;
 	}
 
 	public string MD5Encrypt32(string password)
 	{
-		string text2 = string.Empty;
+		string hex = string.Empty;
 		System.Security.Cryptography.MD5 md = System.Security.Cryptography.MD5.Create();
-		byte[] array = md.ComputeHash(System.Text.Encoding.UTF8.GetBytes(password));
-		for (int i = 0; i < array.Length; i++)
+		byte[] hash = md.ComputeHash(System.Text.Encoding.UTF8.GetBytes(password));
+		for (int i = 0; i < hash.Length; i++)
 		{
-			text2 += array[i].ToString("X2");
+			hex += hash[i].ToString("X2");
 		}
-		return text2;
+		return hex;
 	}
 
 	public void BubbleSort(JsonData R)
 	{
 		for (int i = 0; i < R.Count; i++)
 		{
-			bool flag = false;
+			bool swapped = false;
 			for (int j = R.Count - 2; j >= i; j--)
 			{
 				if ((int)R[j + 1]["money"] > (int)R[j]["money"])
@@ -465,10 +465,10 @@ public class start : MonoBehaviour
 					JsonData jsonData = R[j + 1];
 					R[j + 1] = R[j];
 					R[j] = jsonData;
-					flag = true;
+					swapped = true;
 				}
 			}
-			if (!flag)
+			if (!swapped)
 			{
 				break;
 			}
