@@ -73,7 +73,7 @@ public class start : MonoBehaviour
 		if (GameObject.FindGameObjectWithTag("model").GetComponent<person>().Pan >= 4)
 		{
 			ShowOptions showOptions = new ShowOptions();
-			showOptions.resultCallback = this.HandleShowResult2;
+			showOptions.resultCallback = this.HandlePanShowResult;
 			Advertisement.Show("rewardedVideo", showOptions);
 			this.mask.SetActive(true);
 		}
@@ -262,7 +262,7 @@ public class start : MonoBehaviour
 		int kid = int.Parse(go.name);
 		if (GameObject.FindGameObjectWithTag("model").GetComponent<person>().Point >= (int)this.kjlistmodel[kid][this.kjo[kid].ToString()]["cost"])
 		{
-			this.getuser((int)this.kjlistmodel[kid][this.kjo[kid].ToString()]["cost"], kid);
+			this.buykj((int)this.kjlistmodel[kid][this.kjo[kid].ToString()]["cost"], kid);
 		}
 	}
 
@@ -284,7 +284,7 @@ public class start : MonoBehaviour
 			wwwform.AddField("uid", PlayerPrefs.GetString("jlbj"));
 			wwwform.AddField("kid", this.adIndex);
 			PlayerPrefs.SetInt("kj", -1);
-			base.StartCoroutine(this.SendPost3("https://www.game-server.example/drapp/adkj.php/", wwwform));
+			base.StartCoroutine(this.SendPostAdkj("https://www.game-server.example/drapp/adkj.php/", wwwform));
 		}
 		else if (result == ShowResult.Skipped)
 		{
@@ -296,7 +296,7 @@ public class start : MonoBehaviour
 		}
 	}
 
-	private void HandleShowResult2(ShowResult result)
+	private void HandlePanShowResult(ShowResult result)
 	{
 		this.mask.SetActive(false);
 		if (result == ShowResult.Finished)
@@ -313,7 +313,7 @@ public class start : MonoBehaviour
 		}
 	}
 
-	private IEnumerator SendPost3(string _url, WWWForm _wForm)
+	private IEnumerator SendPostAdkj(string _url, WWWForm _wForm)
 	{
 		WWW postData = new WWW(_url, _wForm);
 		yield return postData;
@@ -361,7 +361,7 @@ public class start : MonoBehaviour
 		yield return null;
 	}
 
-	private void getuser(int jian, int kid)
+	private void buykj(int jian, int kid)
 	{
 		WWWForm wwwform = new WWWForm();
 		wwwform.AddField("uid", PlayerPrefs.GetString("jlbj"));
@@ -374,10 +374,10 @@ public class start : MonoBehaviour
 	{
 		WWWForm wwwform = new WWWForm();
 		wwwform.AddField("uid", PlayerPrefs.GetString("jlbj"));
-		base.StartCoroutine(this.SendPost2("https://www.game-server.example/drapp/getphb.php/", wwwform));
+		base.StartCoroutine(this.SendPostPhb("https://www.game-server.example/drapp/getphb.php/", wwwform));
 	}
 
-	private IEnumerator SendPost2(string _url, WWWForm _wForm)
+	private IEnumerator SendPostPhb(string _url, WWWForm _wForm)
 	{
 		WWW postData = new WWW(_url, _wForm);
 		yield return postData;
