@@ -116,27 +116,27 @@ public class init : MonoBehaviour
         }
         else
         {
-            char[] cod = { 'a', 'b', 'c', 'd', 'e', 'f', 'g', 'h', 'j', 'k', 'l', 'q', 'w', 'e', 'r', 't', 'y', 'u', 'i', 'o', 'p', 'z', 'x', 'c', 'v', 'b', 'n', 'm' };
-            int[] cod2 = { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 };
-            string r = string.Empty;
+            char[] letters = { 'a', 'b', 'c', 'd', 'e', 'f', 'g', 'h', 'j', 'k', 'l', 'q', 'w', 'e', 'r', 't', 'y', 'u', 'i', 'o', 'p', 'z', 'x', 'c', 'v', 'b', 'n', 'm' };
+            int[] digits = { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 };
+            string uid = string.Empty;
             // Builds a 15-character id where each position is a letter or a digit with equal
             // chance.
             for (int i = 0; i < 15; i++)
             {
                 if (UnityEngine.Random.value < 0.5f)
                 {
-                    r += cod[Mathf.FloorToInt(UnityEngine.Random.value * cod.Length)];
+                    uid += letters[Mathf.FloorToInt(UnityEngine.Random.value * letters.Length)];
                 }
                 else
                 {
-                    r += cod2[Mathf.FloorToInt(UnityEngine.Random.value * cod2.Length)].ToString();
+                    uid += digits[Mathf.FloorToInt(UnityEngine.Random.value * digits.Length)].ToString();
                 }
             }
-            print(r);
+            print(uid);
             // The id is saved before the request is sent, so later launches reuse it even if this
             // request fails.
-            PlayerPrefs.SetString("jlbj", r);
-            model.GetComponent<person>().Uid = r;
+            PlayerPrefs.SetString("jlbj", uid);
+            model.GetComponent<person>().Uid = uid;
         }
 
         WWWForm wForm = new WWWForm();
